@@ -117,7 +117,7 @@ namespace CmConvertService.Tests
         }
 
         [Fact]
-        public void UndefinedCompression_Throws_AndLeavesNoFileForTheNextPdf()
+        public void UndefinedCompression_Throws_AndLeavesThePdfListEmpty()
         {
             Assert.Throws<ArgumentOutOfRangeException>(() => service.ConvertToPdf(
                 new List<string> { Image("a.ppm", 40, 30) }, Output("bad.pdf"), (ImageCompressionEnum)9, Progress));

@@ -63,8 +63,8 @@ namespace CmConvertService.lmpl
                     compressionValue = 50;
                     break;
                 default:
-                    // This throws after the files were already added, and ClearConvert is not
-                    // reached, so those files stay in the PDF list.
+                    // The files were already added, so the PDF list is cleared before the throw.
+                    CmConvertHelper.ClearConvert(1);
                     throw new ArgumentOutOfRangeException("compression", compression, null);
             }
             IntPtr dstPtr = Ascii2UTF8(dstPath);
