@@ -21,12 +21,12 @@ namespace CmConvertService.lmpl
             {
                 // Each path buffer is freed right after it is added, so the native list must not
                 // keep the pointer.
-                IntPtr pImgPath = Ascii2UTF8(s);
+                IntPtr pImgPath = StringToHGlobalUtf8(s);
                 CmConvertHelper.AddFileToTIFList(pImgPath);
                 Marshal.FreeHGlobal(pImgPath);
             }
             CmConvertHelper.SetTifCodeOption(1);
-            IntPtr dstPtr = Ascii2UTF8(dstPath);
+            IntPtr dstPtr = StringToHGlobalUtf8(dstPath);
 
             int functionReturn = CmConvertHelper.ConvertToTif(dstPtr);
             Marshal.FreeHGlobal(dstPtr);
@@ -44,7 +44,7 @@ namespace CmConvertService.lmpl
             }
             foreach (string s in imageList)
             {
-                IntPtr pImgPath = Ascii2UTF8(s);
+                IntPtr pImgPath = StringToHGlobalUtf8(s);
                 CmConvertHelper.AddFileToPDFList(pImgPath);
                 Marshal.FreeHGlobal(pImgPath);
             }
@@ -67,7 +67,7 @@ namespace CmConvertService.lmpl
                     CmConvertHelper.ClearConvert(1);
                     throw new ArgumentOutOfRangeException("compression", compression, null);
             }
-            IntPtr dstPtr = Ascii2UTF8(dstPath);
+            IntPtr dstPtr = StringToHGlobalUtf8(dstPath);
 
             int functionReturn = CmConvertHelper.ConvertToPDF(dstPtr, compressionValue);
             Marshal.FreeHGlobal(dstPtr);
@@ -82,11 +82,10 @@ namespace CmConvertService.lmpl
         #endregion
 
         /// <summary>
-        /// Despite the name, this encodes as UTF-8 and appends one zero byte. For example, "a.pdf"
-        /// gives 5 bytes plus the terminator, 6 in all. The caller must free the result with
-        /// FreeHGlobal.
+        /// Encodes the string as UTF-8 with one zero byte after it. For example, "a.pdf" gives 5
+        /// bytes plus the terminator, 6 in all. The caller must free the result with FreeHGlobal.
         /// </summary>
-        private IntPtr Ascii2UTF8(String path)
+        private IntPtr StringToHGlobalUtf8(String path)
         {
             byte[] pPath = Encoding.UTF8.GetBytes(path);
             IntPtr unmanagedPointer = Marshal.AllocHGlobal(pPath.Length + 1);
