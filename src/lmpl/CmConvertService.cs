@@ -90,7 +90,7 @@ namespace CmConvertService.lmpl
             byte[] pPath = Encoding.UTF8.GetBytes(path);
             IntPtr unmanagedPointer = Marshal.AllocHGlobal(pPath.Length + 1);
             Marshal.Copy(pPath, 0, unmanagedPointer, pPath.Length);
-            Marshal.WriteByte(unmanagedPointer, pPath.Length, (byte)(0));
+            Marshal.WriteByte(unmanagedPointer, pPath.Length, 0);
             return unmanagedPointer;
         }
     }
