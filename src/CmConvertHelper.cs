@@ -21,7 +21,7 @@ namespace CmConvertService
         public static extern int AddFileToPDFList(IntPtr srcPath);
 
         [DllImport(SDK_PATH, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int ConvertToPDF(IntPtr srcPath, int compression);
+        public static extern int ConvertToPDF(IntPtr OutputPath, int compression);
 
         [DllImport(SDK_PATH, CallingConvention = CallingConvention.Cdecl)]
         public static extern int ClearConvert(int listType);

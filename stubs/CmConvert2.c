@@ -159,17 +159,17 @@ static int pdf_close(void *file)
     return fclose(file);
 }
 
-int ConvertToPDF(const char *srcPath, int compression)
+int ConvertToPDF(const char *OutputPath, int compression)
 {
     cancelled = 0;
     if (!counts[1])
         return EMPTY_LIST;
-    FILE *file = fopen(srcPath, "wb");
+    FILE *file = fopen(OutputPath, "wb");
     if (!file)
         return BAD_OUTPUT;
     quality = compression;
     offsets = calloc(3 + 4 * counts[1], sizeof(long));
     offsets[1] = fprintf(file, "%%PDF-1.4\n");
     fprintf(file, "1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n");
-    return convert(1, srcPath, pdf_page, file, pdf_close);
+    return convert(1, OutputPath, pdf_page, file, pdf_close);
 }
